@@ -1,0 +1,142 @@
+namespace DORTEVIK.Engr.Comet
+{
+    partial class DownloadStatus
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.pbItem = new System.Windows.Forms.ProgressBar();
+            this.lblDownload = new System.Windows.Forms.Label();
+            this.pbStatus = new System.Windows.Forms.ProgressBar();
+            this.lblTransfer = new System.Windows.Forms.Label();
+            this.btnOK_Cancel = new System.Windows.Forms.Button();
+            this.lblTime = new System.Windows.Forms.Label();
+            this.lblElapsed = new System.Windows.Forms.Label();
+            this.tSec = new System.Windows.Forms.Timer(this.components);
+            this.SuspendLayout();
+            // 
+            // pbItem
+            // 
+            this.pbItem.Location = new System.Drawing.Point(12, 12);
+            this.pbItem.Name = "pbItem";
+            this.pbItem.Size = new System.Drawing.Size(270, 23);
+            this.pbItem.TabIndex = 0;
+            // 
+            // lblDownload
+            // 
+            this.lblDownload.AutoSize = true;
+            this.lblDownload.Location = new System.Drawing.Point(12, 42);
+            this.lblDownload.Name = "lblDownload";
+            this.lblDownload.Size = new System.Drawing.Size(10, 13);
+            this.lblDownload.TabIndex = 1;
+            this.lblDownload.Text = " ";
+            // 
+            // pbStatus
+            // 
+            this.pbStatus.Location = new System.Drawing.Point(12, 69);
+            this.pbStatus.Name = "pbStatus";
+            this.pbStatus.Size = new System.Drawing.Size(270, 23);
+            this.pbStatus.Step = 1;
+            this.pbStatus.TabIndex = 2;
+            // 
+            // lblTransfer
+            // 
+            this.lblTransfer.AutoSize = true;
+            this.lblTransfer.Location = new System.Drawing.Point(12, 99);
+            this.lblTransfer.Name = "lblTransfer";
+            this.lblTransfer.Size = new System.Drawing.Size(0, 13);
+            this.lblTransfer.TabIndex = 3;
+            // 
+            // btnOK_Cancel
+            // 
+            this.btnOK_Cancel.Location = new System.Drawing.Point(206, 118);
+            this.btnOK_Cancel.Name = "btnOK_Cancel";
+            this.btnOK_Cancel.Size = new System.Drawing.Size(75, 23);
+            this.btnOK_Cancel.TabIndex = 5;
+            this.btnOK_Cancel.Text = "Cancel";
+            this.btnOK_Cancel.UseVisualStyleBackColor = true;
+            this.btnOK_Cancel.Click += new System.EventHandler(this.btnOK_Cancel_Click);
+            // 
+            // lblTime
+            // 
+            this.lblTime.Location = new System.Drawing.Point(152, 119);
+            this.lblTime.Name = "lblTime";
+            this.lblTime.Size = new System.Drawing.Size(50, 23);
+            this.lblTime.TabIndex = 6;
+            this.lblTime.Text = "00:00";
+            this.lblTime.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            // 
+            // lblElapsed
+            // 
+            this.lblElapsed.AutoSize = true;
+            this.lblElapsed.Location = new System.Drawing.Point(83, 123);
+            this.lblElapsed.Name = "lblElapsed";
+            this.lblElapsed.Size = new System.Drawing.Size(70, 13);
+            this.lblElapsed.TabIndex = 7;
+            this.lblElapsed.Text = "Elapsed time:";
+            this.lblElapsed.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            // 
+            // tSec
+            // 
+            this.tSec.Enabled = true;
+            this.tSec.Interval = 1000;
+            this.tSec.Tick += new System.EventHandler(this.tSec_Tick);
+            // 
+            // DownloadStatus
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(294, 153);
+            this.ControlBox = false;
+            this.Controls.Add(this.lblElapsed);
+            this.Controls.Add(this.lblTime);
+            this.Controls.Add(this.btnOK_Cancel);
+            this.Controls.Add(this.lblTransfer);
+            this.Controls.Add(this.pbStatus);
+            this.Controls.Add(this.lblDownload);
+            this.Controls.Add(this.pbItem);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+            this.Name = "DownloadStatus";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Download Status";
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+
+        #endregion
+
+        public System.Windows.Forms.ProgressBar pbItem;
+        public System.Windows.Forms.Label lblDownload;
+        public System.Windows.Forms.ProgressBar pbStatus;
+        public System.Windows.Forms.Label lblTransfer;
+        private System.Windows.Forms.Button btnOK_Cancel;
+        private System.Windows.Forms.Label lblTime;
+        private System.Windows.Forms.Label lblElapsed;
+        private System.Windows.Forms.Timer tSec;
+    }
+}
