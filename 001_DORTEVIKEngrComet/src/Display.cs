@@ -2,11 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Presentation;
 using DORTEVIK.Engr.Serial;
 using DORTEVIK.Engr.Comet;
 using DORTEVIK.Engr.Comet.Interfaces;
-using AMS.Profile;
 
 namespace DORTEVIK.Engr.Comet {
   /// <summary>
@@ -255,8 +253,8 @@ namespace DORTEVIK.Engr.Comet {
       this.terminalWindow.SaveDirectory = "C:\\Documents and Settings\\operator\\My Documents";
       this.terminalWindow.Size = new System.Drawing.Size(496, 407);
       this.terminalWindow.TabIndex = 0;
-      this.terminalWindow.ConnectionPress += new DORTEVIK.Engr.Comet.TerminalWindow.OnConnectionPress(this.terminalWindow_ConnectionPress);
-      this.terminalWindow.KeyPressSerial += new Presentation.SerialTextBox.OnKeyPressSerial(this.terminalWindow_KeyPressSerial);
+      this.terminalWindow.ConnectionPress += new TerminalWindow.OnConnectionPress(this.terminalWindow_ConnectionPress);
+      this.terminalWindow.KeyPressSerial += new SerialTextBox.OnKeyPressSerial(this.terminalWindow_KeyPressSerial);
       // 
       // tcDisplay
       // 

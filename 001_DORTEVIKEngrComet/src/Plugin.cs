@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Data;
 using System.IO;
-using AMS.Profile;
+using DORTEVIK.Engr.Attributes;
 using DORTEVIK.Engr.Serial;
 using DORTEVIK.Engr.Comet;
 using DORTEVIK.Engr.Comet.Interfaces;
@@ -12,6 +12,7 @@ namespace DORTEVIK.Engr.Comet {
   /// <summary>
   /// Ties the serial port, unit protocol, download queue and display together for one station.
   /// </summary>
+  [DLL((int)DLLAttribute.DLL_ID.Automet_466A, "Automet 466A", "4", "466A")]
   public class Plugin : Interfaces.Plugin {
     SerialComm serial;
     Display ucDisplay;

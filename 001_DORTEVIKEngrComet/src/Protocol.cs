@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using Presentation;
 using DORTEVIK.Engr.Serial;
 using DORTEVIK.Engr.Comet.Interfaces;
-using AMS.Profile;
 
 namespace DORTEVIK.Engr.Comet {
   /// <summary>

@@ -6,9 +6,11 @@ using System.Collections;
 using System.Windows.Forms;
 using DORTEVIK.Engr.Comet.Interfaces;
 using DORTEVIK.Engr.Serial;
+using DORTEVIK.Engr.Attributes;
 
 namespace DORTEVIK.Engr.Comet
 {
+	[DLL((int)DLLAttribute.DLL_ID.BAM1020, "BAM 1020", "4", "BAM 1020")]
 	public class Plugin : DORTEVIK.Engr.Comet.Interfaces.Plugin
 	{
 		SerialComm serial;

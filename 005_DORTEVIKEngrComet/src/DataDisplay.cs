@@ -67,6 +67,8 @@ namespace DORTEVIK.Engr.Comet
             dgvData.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             dgvData.RowHeadersVisible = false;
             dgvData.AllowUserToResizeRows = false;
+            // A read-only grid has no new row; Mono shows one unless told, and fails sizing its cells.
+            dgvData.AllowUserToAddRows = false;
             dgvData.ReadOnly = true;
             dgvData.Location = new System.Drawing.Point(3, 3);
             dgvData.Size = new System.Drawing.Size(size.Width - 14, size.Height - 32);

@@ -7,10 +7,12 @@ using System.Threading;
 using System.Drawing;
 using DORTEVIK.Engr.Serial;
 using DORTEVIK.Engr.Comet.Interfaces;
+using DORTEVIK.Engr.Attributes;
 
 namespace DORTEVIK.Engr.Comet
 {
 	//*****************************************************************************
+	[DLL((int)DLLAttribute.DLL_ID.EBAM, "E-BAM", "\x1BPFE\r", "E-BAM")]
 	public class Plugin : Interfaces.Plugin
 	{
 		// plugin members

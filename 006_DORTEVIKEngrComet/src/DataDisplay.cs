@@ -56,6 +56,8 @@ namespace DORTEVIK.Engr.Comet
       dgvData.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
       dgvData.RowHeadersVisible = false;
       dgvData.AllowUserToResizeRows = false;
+      // A read-only grid has no new row; Mono shows one unless told, and fails sizing its cells.
+      dgvData.AllowUserToAddRows = false;
       dgvData.ReadOnly = true;
       dgvData.Location = new Point(3, 3);
       dgvData.Size = new Size(size.Width - 14, size.Height - 32);

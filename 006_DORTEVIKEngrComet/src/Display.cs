@@ -286,7 +286,4 @@ namespace DORTEVIK.Engr.Comet {
             RefreshConnection();
         }
     }
-
-    public enum ActionResponse { Wait, OK, Fail }
-    public delegate ActionResponse DownloadAction();
 }

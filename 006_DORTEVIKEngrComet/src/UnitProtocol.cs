@@ -104,6 +104,12 @@ namespace DORTEVIK.Engr.Comet
       return ActionResponse.OK;
     }
 
+    public void Send_Cancel()
+    {
+      serial.Write("\r");
+      this.Cancel = true;
+    }
+
     public ActionResponse Trim_Header()
     {
       //Serial Read

@@ -1,11 +1,13 @@
 using System;
 using Sax.Communications;
+using DORTEVIK.Engr.Attributes;
 
 namespace DORTEVIK.Engr.Serial
 {
 	/// <summary>
 	/// Summary description for SerialComm.
 	/// </summary>
+	[DLL("Serial")]
 	public class SerialComm
 	{
 		#region Events
@@ -349,7 +351,7 @@ namespace DORTEVIK.Engr.Serial
 			response			= "";
 			string[] Ary;
 			Write(command);
-			DateTime TO			= DateTime.Now.Add(new TimeSpan(msTimeout * 100000));
+			DateTime TO			= DateTime.Now.Add(new TimeSpan(msTimeout * 10000));
 			// Spins until a result is parsed or the deadline passes. No sleep is taken, so the
 			// calling thread stays busy for the whole wait.
 			while(Response == ModemStatus.WORKING)

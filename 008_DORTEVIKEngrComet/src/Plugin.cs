@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DORTEVIK.Engr.Serial;
 using System.Windows.Forms;
 using DORTEVIK.Engr.Comet.Interfaces;
+using DORTEVIK.Engr.Attributes;
 
 namespace DORTEVIK.Engr.Comet
 {
@@ -9,6 +10,7 @@ namespace DORTEVIK.Engr.Comet
     /// Hosts one terminal tab. Init must run before Visible, Size or Cleanup, because they use the
     /// display that Init creates.
     /// </summary>
+    [DLL((int)DLLAttribute.DLL_ID.Terminal, "Terminal", "", "")]
     public class Plugin : Interfaces.Plugin
     {
         private SerialComm serial;
