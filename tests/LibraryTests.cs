@@ -45,7 +45,10 @@ namespace Tests
 				serial.Write("\r");
 				Helpers.Pump(delegate { rx += serial.Read(); return rx.Contains("*"); }, 3000);
 				Assert.Equal("\r\n*", rx);
+				// "+++" gets no reply, so its 500 ms run out in full.
+				DateTime start = DateTime.Now;
 				serial.HangUp();
+				Assert.InRange((DateTime.Now - start).TotalMilliseconds, 500, 2000);
 				ArgumentException ex = Assert.Throws<ArgumentException>(delegate { serial.Dial(""); });
 				Assert.Equal("Modem could not find a carrier", ex.Message);
 				serial.Close();
