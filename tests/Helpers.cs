@@ -57,7 +57,6 @@ namespace Tests
 	public class Answers : IDisposable
 	{
 		public readonly ArrayList Messages = new ArrayList();
-		public readonly ArrayList Captions = new ArrayList();
 		private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 		private Func<Form, bool> handler;
 		private ArrayList taken = new ArrayList();
@@ -81,7 +80,6 @@ namespace Tests
 					taken.Add(f);
 					FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
 					Messages.Add(text == null ? f.Text : (string)text.GetValue(f));
-					Captions.Add(f.Text);
 					f.BeginInvoke(new MethodInvoker(delegate { f.DialogResult = DialogResult.OK; }));
 				}
 				else if (handler != null && handler(f))
@@ -129,12 +127,6 @@ namespace Tests
 		public static object Field(object o, string name)
 		{
 			return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-		}
-
-		public static Control Find(Control parent, string name)
-		{
-			Control[] found = parent.Controls.Find(name, true);
-			return found.Length > 0 ? found[0] : null;
 		}
 
 		/// <summary>

@@ -26,11 +26,6 @@ namespace DORTEVIK.Engr.Comet
 			Directory.CreateDirectory(folder);
 		}
 
-		public string Folder
-		{
-			get { return folder; }
-		}
-
 		/// <summary>
 		/// Makes "type_yyMMdd_HHmmss.ext" in the data folder for Write to fill, and returns its
 		/// path.

@@ -42,7 +42,7 @@ namespace Instrument
 			reader.Start();
 			while (true)
 			{
-				int c = Next(true);
+				int c = Next();
 				if (c < 0)
 					return 0;
 				if (modemCommandMode)
@@ -73,18 +73,14 @@ namespace Instrument
 		}
 
 		/// <summary>
-		/// The next input byte, -1 at the end; without wait, -2 when nothing is waiting.
+		/// The next input byte, waiting for it; -1 at the end.
 		/// </summary>
-		private static int Next(bool wait)
+		private static int Next()
 		{
 			lock (input)
 			{
 				while (input.Count == 0)
-				{
-					if (!wait)
-						return -2;
 					Monitor.Wait(input);
-				}
 				int c = (int)input.Peek();
 				if (c != -1)
 					input.Dequeue();

@@ -149,13 +149,11 @@ namespace Sax.Communications
 		{
 			if (!IsOpen)
 				throw new InvalidOperationException("The port is closed.");
-			byte[] data = new byte[count];
-			Array.Copy(buffer, offset, data, 0, count);
 			int done = 0;
 			while (done < count)
 			{
 				byte[] part = new byte[count - done];
-				Array.Copy(data, done, part, 0, part.Length);
+				Array.Copy(buffer, offset + done, part, 0, part.Length);
 				int n = write(fd, part, (IntPtr)part.Length);
 				if (n < 0)
 				{
