@@ -13,12 +13,12 @@ namespace Tests
 	public class EbamTests
 	{
 		[Fact]
-		public void RetrievesSettingsDataAndAlarms()
+		public void RetrievesSettingsDataAlarmsAndDiagnostics()
 		{
 			using (Unit unit = new Unit("EBAM"))
 			using (Rig rig = new Rig(new EbamPlugin(), unit.Port))
 			{
-				Answers answers = rig.Retrieve(null, "cbSettings", "cbData", "rbAll", "cbAlarm");
+				Answers answers = rig.Retrieve(null, "cbSettings", "cbData", "rbAll", "cbAlarm", "cbAll");
 				Assert.Contains("Data downloaded and saved", answers.AllMessages);
 				Assert.DoesNotContain("Error", answers.AllMessages);
 				Assert.StartsWith("E-BAM Settings", rig.Read("settings_*.txt"));
@@ -26,12 +26,14 @@ namespace Tests
 				Assert.Equal("Time,ConcRT(mg/m3),Flow(lpm),AT(C)", data[0]);
 				Assert.Equal(49, data.Length);
 				Assert.StartsWith("E-BAM Alarm Log", rig.Read("alarm_*.txt"));
+				Assert.StartsWith("E-BAM Diagnostics", rig.Read("diagnostic_*.csv"));
 
-				Assert.Equal(new string[] { "settings", "data", "alarm" }, rig.Files.TabPages.Cast<TabPage>().Select(t => t.Text));
+				Assert.Equal(new string[] { "settings", "data", "alarm", "diagnostic" }, rig.Files.TabPages.Cast<TabPage>().Select(t => t.Text));
 				Assert.DoesNotContain("Chart", rig.Tabs.TabPages.Cast<TabPage>().Select(t => t.Text));
 				rig.Files.SelectedIndex = 1;
 				Assert.Contains("Chart", rig.Tabs.TabPages.Cast<TabPage>().Select(t => t.Text));
 				Assert.Equal(48, ((EbamDataDisplay)rig.Shown(1)).dgvData.Rows.Count);
+				Assert.Single(((EbamDataDisplay)rig.Shown(3)).dgvData.Rows);
 				Assert.Equal("4.1.2", rig.Plugin.PluginVersion.Trim());
 				Assert.Equal("20345", rig.Plugin.PluginID.Trim());
 			}

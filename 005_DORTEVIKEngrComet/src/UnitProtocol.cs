@@ -154,7 +154,8 @@ namespace DORTEVIK.Engr.Comet
         //---------------------------------------------------------------------
         public ActionResponse Send_Diagnostic()
         {
-		    fileIO.Create("diagnostic", ".csv");
+		    string file = fileIO.Create("diagnostic", ".csv");
+			StoredFiles.Add(file);
 			serial.Write("\x001BPF4 -9999\r");
 			trim = "E-BAM";
 			CheckInfo = false;

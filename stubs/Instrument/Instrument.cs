@@ -208,7 +208,7 @@ namespace Instrument
 			else if (command == "PF3 -9999")
 				Send("E-BAM Alarm Log\r\n" + Stamp(DateTime.Now.AddHours(-3)) + " Filter tape break\r\n" + Stamp(DateTime.Now.AddHours(-1)) + " Flow out of range\r\n");
 			else if (command == "PF4 -9999")
-				Send("E-BAM Diagnostics\r\nTime,Flow,AT,RH\r\n" + Stamp(DateTime.Now) + ",16.7,21.5,40\r\n");
+				Send("E-BAM Diagnostics,Flow,AT,RH\r\n" + Stamp(DateTime.Now) + ",16.7,21.5,40\r\n");
 		}
 
 		private static void GT526(string text)
