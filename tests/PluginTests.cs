@@ -2,6 +2,7 @@ extern alias BAM1020;
 extern alias Automet466A;
 extern alias GT526;
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -64,6 +65,11 @@ namespace Tests
 				Assert.Equal(new string[] { "settings", "data" }, rig.Files.TabPages.Cast<TabPage>().Select(t => t.Text));
 				Assert.Contains("Firmware: 2.05", ((Automet466A::DORTEVIK.Engr.Comet.DataDisplay)rig.Shown(0)).rtbData.Text);
 				Assert.Contains("Report", ((Automet466A::DORTEVIK.Engr.Comet.DataDisplay)rig.Shown(1)).rtbData.Text);
+
+				rig.Plugin.OpenPreviousData(new string[0]);
+				Automet466A::DORTEVIK.Engr.Comet.Display display = (Automet466A::DORTEVIK.Engr.Comet.Display)rig.Display;
+				display.Add_TextBox(new Automet466A::DORTEVIK.Engr.Comet.DataDisplay(Directory.GetFiles(rig.Folder, "settings_*.txt")[0], display.tcDisplay.Size), "settings");
+				Assert.True(((Automet466A::DORTEVIK.Engr.Comet.DataDisplay)rig.Shown(0)).rtbData.Visible);
 			}
 		}
 	}
@@ -88,6 +94,12 @@ namespace Tests
 				Assert.Contains("Chart", rig.Tabs.TabPages.Cast<TabPage>().Select(t => t.Text));
 				Assert.Equal("1.4.0", rig.Plugin.PluginVersion.Trim());
 				Assert.Equal("44", rig.Plugin.PluginID.Trim());
+
+				// Opening no file leaves no file tab selected; a file tab added after that is shown.
+				rig.Plugin.OpenPreviousData(new string[0]);
+				GT526::DORTEVIK.Engr.Comet.Display display = (GT526::DORTEVIK.Engr.Comet.Display)rig.Display;
+				display.Add_TextBox(new GT526::DORTEVIK.Engr.Comet.DataDisplay(Directory.GetFiles(rig.Folder, "settings_*.txt")[0], display.tcDisplay.Size), "settings");
+				Assert.True(((GT526::DORTEVIK.Engr.Comet.DataDisplay)rig.Shown(0)).rtbData.Visible);
 			}
 		}
 

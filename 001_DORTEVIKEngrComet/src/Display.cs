@@ -53,7 +53,7 @@ namespace DORTEVIK.Engr.Comet {
     /// </summary>
     public void RefreshData() {
       //disable previous tab control
-      if (tcFiles.Controls.Count > PrevSelectedIndex &&
+      if (PrevSelectedIndex > -1 && tcFiles.Controls.Count > PrevSelectedIndex &&
           tcFiles.Controls[PrevSelectedIndex].Tag != null) {
         DataDisplay dd = (DataDisplay)tcFiles.Controls[PrevSelectedIndex].Tag;
         dd.Visible = false;

@@ -150,7 +150,7 @@ namespace DORTEVIK.Engr.Comet {
         public void RefreshData() {
             // Hide the page shown for the previously selected file. The count check covers a stale
             // index after pages were cleared, and pages with no Tag are skipped.
-            if ((tcFiles.Controls.Count > PrevSelectedIndex) && (tcFiles.Controls[PrevSelectedIndex].Tag != null)) {
+            if ((PrevSelectedIndex > -1) && (tcFiles.Controls.Count > PrevSelectedIndex) && (tcFiles.Controls[PrevSelectedIndex].Tag != null)) {
                 DataDisplay dd = (DataDisplay)tcFiles.Controls[PrevSelectedIndex].Tag;
                 dd.Visible = false;
             }
