@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -103,6 +104,9 @@ namespace Tests
 			Assert.Equal(Color.FromArgb(220, 0, 0).ToArgb(), ((Bitmap)led.BackgroundImage).GetPixel(5, 5).ToArgb());
 			Assert.Equal("Connect", button.Text);
 
+			// The save folder is set when the program runs, so the designer writes none into a form.
+			PropertyDescriptor folder = TypeDescriptor.GetProperties(terminal)["SaveDirectory"];
+			Assert.False(folder.SerializationVisibility != DesignerSerializationVisibility.Hidden && folder.ShouldSerializeValue(terminal));
 			terminal.SaveDirectory = Helpers.TempFolder();
 			using (Answers answers = new Answers(null))
 			{

@@ -296,7 +296,7 @@ namespace DORTEVIK.Engr
         /// </summary>
         [Description("The directory in which the terminal text file is saved to when the Save button is pressed.")]
         [Category("Data")]
-        [DefaultValue("")]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         [Bindable(true)]
         public string SaveDirectory
         {
