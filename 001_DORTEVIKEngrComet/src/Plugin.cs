@@ -357,6 +357,7 @@ namespace DORTEVIK.Engr.Comet {
 
         fileIO.Close();
       } catch (Exception err) {
+        fileIO.Close();
         MessageBox.Show("Data File " + filename + " Corrupt!", 
           "Data File Load Failure", MessageBoxButtons.OK, MessageBoxIcon.Error);
         fileIO.Write_SystemLog("Data load failure in " + filename + ": " + err.Message);

@@ -383,6 +383,7 @@ namespace DORTEVIK.Engr.Comet
 			{
 				// Any read or conversion error, for example an unparsable date, is reported as a
 				// corrupt file and logged.
+				fileIO.Close();
 				MessageBox.Show("Data File " + filename + " Corrupt!", "Data File Load Failure", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				fileIO.Write_SystemLog("Data load failure in " + filename + ": " + e.Message);
 			}

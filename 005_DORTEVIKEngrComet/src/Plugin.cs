@@ -399,11 +399,12 @@ namespace DORTEVIK.Engr.Comet
 					MessageBox.Show(filename + " does not contain any data!", "Empty File",
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
-				// Not reached when an exception is thrown, so the file is not closed on that path.
+				// Not reached when an exception is thrown; the catch closes the file on that path.
 				fileIO.Close();
 			}
 			catch(Exception ex)
 			{
+				fileIO.Close();
 				MessageBox.Show("Data File " + filename + " Corrupt!", "Data File Load Failure",
 					MessageBoxButtons.OK, MessageBoxIcon.Error);
 				fileIO.Write_SystemLog("Data load failure in " + filename + ": " + ex.Message);

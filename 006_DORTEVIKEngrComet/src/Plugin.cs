@@ -309,6 +309,7 @@ namespace DORTEVIK.Engr.Comet
       }
       catch (Exception ex)
       {
+        fileIO.Close();
         MessageBox.Show("Data File " + filename + " Corrupt!", "Data File Load Failure",
           MessageBoxButtons.OK, MessageBoxIcon.Error);
         fileIO.Write_SystemLog("Data load failure in " + filename + ": " + ex.Message);
