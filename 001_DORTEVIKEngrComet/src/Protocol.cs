@@ -170,6 +170,7 @@ namespace DORTEVIK.Engr.Comet {
         }
 
         if (Cancel) {
+          fileIO.Close();
           throw new ArgumentException("Download aborted by user!");
         }
       }

@@ -211,7 +211,10 @@ namespace DORTEVIK.Engr.Comet
 					return ActionResponse.OK;
 				}
 				if(Cancel)
+				{
+					fileIO.Close();
 					throw new ArgumentException("Download aborted by user!");
+				}
 			}
 
 			return ActionResponse.Wait;

@@ -212,6 +212,7 @@ namespace DORTEVIK.Engr.Comet
 				}
 				else if( Cancel == true )
 				{
+					fileIO.Close();
 					throw new ArgumentException("Download aborted by user!");
 				}
 			}

@@ -155,6 +155,7 @@ namespace DORTEVIK.Engr.Comet
       else if (Cancel)
       {
         // Checked only while no data is buffered and the deadline has not passed.
+        fileIO.Close();
         throw new ArgumentException("Download aborted by user!");
       }
 
