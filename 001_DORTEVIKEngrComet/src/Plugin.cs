@@ -120,6 +120,7 @@ namespace DORTEVIK.Engr.Comet {
             MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
+      dlg.Dispose();
     }
 
     private void SetupRetrieval(Retrieve dlg) {

@@ -118,6 +118,7 @@ namespace DORTEVIK.Engr.Comet
 					MessageBox.Show(ex.Message,"Data Retrieve Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
+			r.Dispose();
 		}
 
 		private void SetupRetrieval(Retrieve dlg)

@@ -85,6 +85,7 @@ namespace DORTEVIK.Engr.Comet
             // ShowDialog blocks while tScan keeps ticking in its message loop, and returns only
             // after tScan_Tick closes the dialog, so the timer must be enabled first.
             dlg.ShowDialog();
+            dlg.Dispose();
             if (dsAutoScan.AutoScan.Rows.Count > 0)
                 btnSelect.Enabled = true;
             else

@@ -140,6 +140,7 @@ namespace DORTEVIK.Engr.Comet
 					MessageBox.Show(ex.Message, "Data Retrieve Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
+			dlg.Dispose();
 		}
         //---------------------------------------------------------------------
         //---------------------------------------------------------------------

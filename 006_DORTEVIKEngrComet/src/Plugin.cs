@@ -117,6 +117,7 @@ namespace DORTEVIK.Engr.Comet
           MessageBox.Show(ex.Message, "Data Retrieve Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
       }
+      dlg.Dispose();
     }
 
     private void SetupRetrieval(Retrieve dlg)
