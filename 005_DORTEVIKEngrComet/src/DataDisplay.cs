@@ -221,7 +221,7 @@ namespace DORTEVIK.Engr.Comet
                 }
                 else
                 {
-                    range = this.tChart.Series[this.tcSeries.SelectedIndex].YValues.Maximum;
+                    range = System.Math.Abs(this.tChart.Series[this.tcSeries.SelectedIndex].YValues.Maximum);
                 }
             }
             double newMax = this.tChart.Series[this.tcSeries.SelectedIndex].YValues.Maximum + range * 0.05;

@@ -197,7 +197,7 @@ namespace DORTEVIK.Engr.Comet
         }
         else
         {
-          extra = tChart.Series[tcSeries.SelectedIndex].YValues.Maximum;
+          extra = Math.Abs(tChart.Series[tcSeries.SelectedIndex].YValues.Maximum);
         }
       }
 
