@@ -41,9 +41,15 @@ namespace DORTEVIK.Engr.Comet {
     }
 
     public void Clear() {
+      // The views and file tabs taken away are disposed, so their window handles are released.
+      System.Collections.ArrayList old = new System.Collections.ArrayList(tpData.Controls);
+      old.AddRange(tcFiles.Controls);
       tpData.Controls.Clear();
       tcFiles.Controls.Clear();
       PrevSelectedIndex = 0;
+      foreach (Control c in old) {
+        c.Dispose();
+      }
     }
 
     /// <summary>
