@@ -109,6 +109,7 @@ namespace DORTEVIK.Engr.Comet {
 
       serial.Write("3");
       trim = "  Report";
+      CheckInfo = false;
       dtTimeout = DateTime.Now.Add(new TimeSpan(TIMEOUT));
       return ActionResponse.OK;
     }

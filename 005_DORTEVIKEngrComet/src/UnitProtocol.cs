@@ -123,6 +123,7 @@ namespace DORTEVIK.Engr.Comet
 			StoredFiles.Add(file);
 			serial.Write("3");
 			trim = "Time";
+			CheckInfo = false;
 			dtTimeout = System.DateTime.Now.Add(new TimeSpan(TIMEOUT));
 			Cancel = false;
 			return ActionResponse.OK;

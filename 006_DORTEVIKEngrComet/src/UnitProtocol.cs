@@ -86,6 +86,7 @@ namespace DORTEVIK.Engr.Comet
       // records goes out as a decimal count and must be set before this call.
       serial.Write("4 " + records.ToString() + "\r");
       trim = "Time";
+      CheckInfo = false;
       dtTimeout = System.DateTime.Now.Add(new TimeSpan(TIMEOUT));
       this.Cancel = false;
       return ActionResponse.OK;
