@@ -153,11 +153,11 @@ namespace DORTEVIK.Engr.Comet {
     private void Retrieve() {
       // True when the port was already open. Such a connection is used as it is, with no dialing,
       // hang-up or closing here.
-      bool close_port = serial.IsOpen();
+      bool port_open = serial.IsOpen();
 
       try {
         // open port
-        if (close_port == false) {
+        if (port_open == false) {
           serial.Open();
           ucDisplay.RefreshConnection();
 
@@ -176,7 +176,7 @@ namespace DORTEVIK.Engr.Comet {
         // Blocks until every queued action returns OK or one throws.
         DownloadManager.ManageDownload(queue, info, protocol.Send_Cancel);
 
-        if (close_port == false && station.Modem) {
+        if (port_open == false && station.Modem) {
           System.Windows.Forms.Application.DoEvents();
           serial.DisplayModemBusy();
           serial.HangUp();
@@ -191,7 +191,7 @@ namespace DORTEVIK.Engr.Comet {
         throw new ArgumentException(err.Message);
       } finally {
         // A port opened here is closed even when the download fails.
-        if (close_port == false && 
+        if (port_open == false && 
           serial.IsOpen() == true) {
           serial.Close();
           ucDisplay.RefreshConnection();

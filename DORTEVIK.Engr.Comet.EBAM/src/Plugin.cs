@@ -329,9 +329,9 @@ namespace DORTEVIK.Engr.Comet
         //---------------------------------------------------------------------
 		private void LoadText(string filename)
 		{
-			string display = GetFileType(filename);
-			DataDisplay text = new DataDisplay(filename, ucDisplay.tcDisplay.Size);
-			ucDisplay.Add_TextBox(text, display);
+			string type = GetFileType(filename);
+			DataDisplay dd = new DataDisplay(filename, ucDisplay.tcDisplay.Size);
+			ucDisplay.Add_TextBox(dd, type);
 		}
         //---------------------------------------------------------------------
         //---------------------------------------------------------------------
@@ -390,9 +390,9 @@ namespace DORTEVIK.Engr.Comet
 						str = fileIO.Read();
 					}
 					{
-						string display = GetFileType(filename);
+						string type = GetFileType(filename);
 						DataDisplay dd = new DataDisplay(strarr, data, table, ucDisplay.tcDisplay.Size);
-						ucDisplay.Add_DataGrid(dd, display);
+						ucDisplay.Add_DataGrid(dd, type);
 					}
 				}
 				else
@@ -418,9 +418,8 @@ namespace DORTEVIK.Engr.Comet
 			// Takes the part of the name three segments from the end when split on '_'. For
 			// example, "a_data_x_y.csv" gives "data". Names with fewer than three parts give the
 			// first segment.
-			FileInfo info = new FileInfo(filename);
-			string name = info.Name;
-			string[] strArr = name.Split('_');
+			FileInfo fi = new FileInfo(filename);
+			string[] strArr = fi.Name.Split('_');
 			if( strArr.Length > 2 )
 			{
 				return strArr[strArr.Length-3];

@@ -65,20 +65,20 @@ namespace DORTEVIK.Engr.Comet
 
       dgvData.DataSource = dtGrid;
 
-      DataGridViewTextBoxColumn cell;
+      DataGridViewTextBoxColumn column;
       int i = 0;
       foreach (string text in headers)
       {
-        cell = new DataGridViewTextBoxColumn();
-        cell.HeaderText = text;
-        cell.ReadOnly = true;
-        cell.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-        cell.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
-        cell.SortMode = DataGridViewColumnSortMode.NotSortable;
+        column = new DataGridViewTextBoxColumn();
+        column.HeaderText = text;
+        column.ReadOnly = true;
+        column.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
+        column.AutoSizeMode = DataGridViewAutoSizeColumnMode.AllCells;
+        column.SortMode = DataGridViewColumnSortMode.NotSortable;
         // Grid columns bind by position, so dtGrid must name its columns "0", "1", ... in header
         // order. With AutoGenerateColumns off, only these columns appear.
-        cell.DataPropertyName = i.ToString();
-        dgvData.Columns.Add(cell);
+        column.DataPropertyName = i.ToString();
+        dgvData.Columns.Add(column);
         i++;
       }
     }
@@ -186,23 +186,23 @@ namespace DORTEVIK.Engr.Comet
     /// </summary>
     private void SetChartScale()
     {
-      double extra = tChart.Series[tcSeries.SelectedIndex].YValues.Maximum -
+      double range = tChart.Series[tcSeries.SelectedIndex].YValues.Maximum -
         tChart.Series[tcSeries.SelectedIndex].YValues.Minimum;
 
-      if (extra == 0)
+      if (range == 0)
       {
         if (tChart.Series[tcSeries.SelectedIndex].YValues.Maximum == 0)
         {
-          extra = 100;
+          range = 100;
         }
         else
         {
-          extra = Math.Abs(tChart.Series[tcSeries.SelectedIndex].YValues.Maximum);
+          range = Math.Abs(tChart.Series[tcSeries.SelectedIndex].YValues.Maximum);
         }
       }
 
-      double high = tChart.Series[tcSeries.SelectedIndex].YValues.Maximum + (extra * 0.05);
-      double low = tChart.Series[tcSeries.SelectedIndex].YValues.Minimum - (extra * 0.05);
+      double high = tChart.Series[tcSeries.SelectedIndex].YValues.Maximum + (range * 0.05);
+      double low = tChart.Series[tcSeries.SelectedIndex].YValues.Minimum - (range * 0.05);
 
       tChart.Axes.Left.SetMinMax(low, high);
       // The pop-up value label follows whichever series is shown.
