@@ -275,7 +275,7 @@ namespace DORTEVIK.Engr.Comet {
                 // Clears the busy display on any failure, including one thrown before it was
                 // shown.
                 serial.ModemBusyDone();
-                MessageBox.Show(ex.Message, "Connection Error!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(ex.Message, "Connection Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -12,7 +12,7 @@ namespace DORTEVIK.Engr.Comet
     /// <summary>
     /// 100,000,000 ticks of 100 ns is 10 s to wait for the reply to start.
     /// </summary>
-    private const long TIMEOUT = 100000000L;
+    private const long TIMEOUT = 100000000;
     private DORTEVIK.Engr.Serial.SerialComm serial;
     private DateTime dtTimeout;
     private string serialRX;
@@ -49,7 +49,7 @@ namespace DORTEVIK.Engr.Comet
       serialRX += strRx;
       // Every received chunk pushes the deadline to 1 s (10,000,000 ticks) ahead, so a download
       // ends after 1 s of silence.
-      dtTimeout = System.DateTime.Now.Add(new TimeSpan(10000000L));
+      dtTimeout = System.DateTime.Now.Add(new TimeSpan(10000000));
     }
 
     public ActionResponse Send_AllData()
